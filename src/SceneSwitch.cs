@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SceneSwitch : MonoBehaviour
+{
+
+  public void onClickExit()
+  {
+    Application.Quit();
+  }
+
+}
