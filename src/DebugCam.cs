@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Debug panel showing the main camera pose. It expects child objects named SaveBtn and ShowIdsBtn

@@ -82,7 +82,7 @@ namespace Model {
 
     public class AnimIcons2TraceNode : TraceNode {
         public AnimIcon2[] traces;
-        public List<AnimIcon2> currentTraces;
+        public List<AnimIcon2> currentTraces = new List<AnimIcon2>();
 
         public AnimIcons2TraceNode() {
             viewType = "AnimIcons2TraceView";
@@ -329,7 +329,7 @@ namespace Model {
 
     public class AnimIconsTraceNode : TraceNode {
         public AnimIcon[] traces;
-        public List<AnimIcon> currentTraces;
+        public List<AnimIcon> currentTraces = new List<AnimIcon>();
 
         public AnimIconsTraceNode() {
             viewType = "AnimIconsTraceView";

@@ -32,7 +32,7 @@ public class BarsTraceNode : TraceNode {
 
   public BarsChange[] changes;
 
-  public List<BarsChange> currentChanges;
+  public List<BarsChange> currentChanges = new List<BarsChange>();
 
   public BarsTraceNode() {
     viewType = "BarsTraceView";
@@ -109,8 +109,8 @@ public class BarsTraceNode : TraceNode {
     fs.Close();
     Debug.Log("[Loading XML Complete]");
     changes = loadedBarsChanges;
-    // The sorted result is discarded, so changes keep the order they had in the file.
-    changes.OrderBy(c => c.startTime).ToList();
+    // Sorted by start so overlap trimming compares neighbours in time order.
+    changes = changes.OrderBy(c => c.startTime).ToArray();
     isLoading = false;
     isLoaded = true;
   }

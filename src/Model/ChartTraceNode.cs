@@ -196,8 +196,8 @@ namespace Model {
 
 
       List<TimeChartMultiChange> changes = changesDictionary.Values.ToList();
-      // The sorted result is discarded, so dictionary order is used as the time order.
-      changes.OrderBy(c => c.time).ToList();
+      // States are chained in time order.
+      changes = changes.OrderBy(c => c.time).ToList();
 
       List<ChartChange> outChanges = new List<ChartChange>();
       TimeChartMultiChange prevChange = null;

@@ -11,7 +11,7 @@ namespace Model {
   /// </summary>
   public class ColorTraceNode : TraceNode
   {
-    public List<ColorChange> currentChanges;
+    public List<ColorChange> currentChanges = new List<ColorChange>();
     public ColorChange[] colorChanges;
 
     public ColorTraceNode()

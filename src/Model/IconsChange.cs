@@ -1,4 +1,3 @@
-using GoIOC;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

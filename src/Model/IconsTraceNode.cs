@@ -1,4 +1,3 @@
-using GoIOC;
 using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
@@ -28,7 +27,7 @@ namespace Model {
 
 		public IconsChange[] changes;
 
-		public List<IconsChange> currentChanges;
+		public List<IconsChange> currentChanges = new List<IconsChange>();
 
 		public IconsTraceNode() {
 			viewType = "IconsTraceView";
@@ -89,8 +88,8 @@ namespace Model {
 			changes = (IconsChange[])xSer.Deserialize(fs);
 			fs.Close();
 			Debug.Log("[Loading XML Complete]");
-			// The sorted result is discarded here, so changes keep the file's order.
-			changes.OrderBy(c => c.startTime).ToList();
+			// Sorted by start so overlap trimming compares neighbours in time order.
+			changes = changes.OrderBy(c => c.startTime).ToArray();
 			isLoading = false;
 			isLoaded = true;
 		}

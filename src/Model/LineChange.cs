@@ -1,4 +1,3 @@
-using GoIOC;
 using System.Xml.Serialization;
 
 namespace Model {

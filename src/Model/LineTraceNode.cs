@@ -1,4 +1,3 @@
-using GoIOC;
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +14,7 @@ namespace Model {
 
 		private LineChange[] lineChanges;
 
-		public List<LineChange> currentChanges;
+		public List<LineChange> currentChanges = new List<LineChange>();
 
 		public LineTraceNode() {
 			viewType = "LineTraceView";

@@ -21,7 +21,7 @@ namespace Model {
         public static string dataPath = mainPath + Path.DirectorySeparatorChar + "Data" + Path.DirectorySeparatorChar;
         private static string dataFilePath = dataPath + "main.xml";
         /// <summary>
-        /// Every type in the Model namespace is given to the serializer so subclasses of the
+        /// Every public type in the Model namespace is given to the serializer so subclasses of the
         /// declared field types can be read and written.
         /// </summary>
         private static Type[] extraTypes = GetExtraTypes();
@@ -40,7 +40,7 @@ namespace Model {
             foreach (var assembly in assemblies) {
                 var assemblyTypes = assembly.GetTypes();
                 foreach (var type in assemblyTypes) {
-                    if (type.Namespace == "Model")
+                    if (type.Namespace == "Model" && type.IsVisible)
                         types.Add(type);
                 }
             }

@@ -1,4 +1,3 @@
-using GoIOC;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;

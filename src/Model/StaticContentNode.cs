@@ -1,4 +1,3 @@
-using GoIOC;
 using UnityEngine;
 using System.Xml;
 using System.Xml.Serialization;
@@ -22,6 +21,7 @@ namespace Model {
 		/// Only one static node shows in the popup at a time; deselecting clears the popup only if
 		/// it still shows this node.
 		/// </summary>
+		[XmlAttribute]
 		public override bool isSelected {
 			get {
 				return base.isSelected;
