@@ -115,9 +115,9 @@ namespace Model {
             set {
                 if (_isLoaded == value)
                     return;
-                base.isLoaded = value;
                 // Overlaps are fixed on every change of isLoaded, including to false.
                 CorrectOverlaping();
+                base.isLoaded = value;
             }
         }
 
@@ -359,8 +359,8 @@ namespace Model {
             set {
                 if (_isLoaded == value)
                     return;
-                base.isLoaded = value;
                 CorrectOverlaping();
+                base.isLoaded = value;
             }
         }
 

@@ -41,9 +41,9 @@ public class BarsTraceNode : TraceNode {
   public override bool isLoaded {
     set {
       if (_isLoaded == value) return;
-      base.isLoaded = value;
       // Runs only when the loaded state actually changes, so end times are trimmed once per load.
       CorrectOverlaping();
+      base.isLoaded = value;
     }
   }
 

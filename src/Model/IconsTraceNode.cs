@@ -56,10 +56,10 @@ namespace Model {
 		public override bool isLoaded {
 			set {
 				if (_isLoaded == value) return;
-				base.isLoaded = value;
 				// Runs on every load state change, including unload, and also fills fullId for
 				// each change.
 				CorrectOverlaping();
+				base.isLoaded = value;
 			}
 		}
 		
