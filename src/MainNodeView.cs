@@ -120,6 +120,7 @@ public class MainNodeView : NodeView {
 		camController = cam.GetComponent<CameraMoveController>();
 		// The node is set before base.Start runs, because Start reads _node.
 		node = Main.instance.mainNode;
+		base.Start();
 		mainNode = node as MainNode;
 		duration = mainNode.duration;
 		mainNode.isLoadingChange.AddListener(OnIsLoadingChange);

@@ -50,13 +50,14 @@ namespace UnityEngine {
         }
 
         public void SetColor(string property, Color value) { colors[property] = value; }
+        public Color GetColor(string property) { return colors.TryGetValue(property, out var c) ? c : Color.black; }
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void SetInt(string property, int value) { }
         public bool SetPass(int pass) { return true; }
     }
 
     public class Renderer : Component {
-        internal Material[] sharedMaterials = new Material[0];
+        public Material[] sharedMaterials = new Material[0];
         private bool instanced;
 
         // The first read hands out per-renderer copies, named as the engine names them.
