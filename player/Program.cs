@@ -27,7 +27,12 @@ public static class Program {
     static void Run(string[] w) {
         switch (w[0]) {
             case "frames":
-                for (int i = int.Parse(w[1]); i > 0 && !Engine.quit; i--) Engine.Frame();
+                for (int i = int.Parse(w[1]); i > 0 && !Engine.quit; i--) {
+                    // A frame lasts at most 1/30 s while traces load, as the engine's would.
+                    var end = DateTime.Now.AddSeconds(1.0 / 30);
+                    while (Loading(Model.MainNode.instance) && DateTime.Now < end) System.Threading.Thread.Sleep(1);
+                    Engine.Frame();
+                }
                 break;
             case "click": case "enter": case "exit": case "down": case "up":
                 EventSystem.current.Send(Find(w[1]), w[0]);
@@ -63,6 +68,11 @@ public static class Program {
         }
     }
 
+    static bool Loading(Model.Node node) {
+        if (node is Model.TraceNode trace && trace.isLoading) return true;
+        return new[] { node.childs, node.exclusiveChilds }.Any(list => list != null && list.Any(Loading));
+    }
+
     static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
     // A path of names joined by '/'; name[i] picks the i-th of same-named siblings.
@@ -85,7 +95,7 @@ public static class Program {
 
     static void Dump(GameObject go, string path) {
         var t = go.transform;
-        var line = path + " pos=" + Format(t.localPosition) + " rot=" + Format(t.localRotation.eulerAngles);
+        var line = path + (go.activeInHierarchy ? "" : " inactive") + " pos=" + Format(t.localPosition) + " rot=" + Format(t.localRotation.eulerAngles);
         var rect = (RectTransform)t;
         bool onCanvas = false;
         for (var p = t; p != null; p = p.parent) onCanvas |= p.GetComponent<Canvas>() != null;

@@ -66,10 +66,11 @@ public class TrafficView : NodeView {
     }
     
     /// <summary>
-    /// Pairs with the registration in Start.
+    /// Pairs with the registration in Start; the movables leave the registry with the view.
     /// </summary>
     void OnDisable() {
         MainNodeView.instance.RemoveTrafficView(this);
+        foreach (Movable m in movables.ToArray()) Remove(m);
     }
 
     private void SetupMovables() {
