@@ -23,9 +23,9 @@ public class ColorTraceView : NodeView {
 			string idPreffix = colorChange.idPreffix;
 			string id = colorChange.id.ToString();
 			string idFull = idPreffix + id;
-			// A prefix starting with an uppercase letter strictly between A and Z tints every
-			// selectable of that lowercased prefix; A and Z fall through to single lookup.
-			if( idPreffix[0] > 'A' && idPreffix[0] < 'Z' ){
+			// A prefix starting with an uppercase letter from A to Z tints every selectable of that
+			// lowercased prefix.
+			if( idPreffix[0] >= 'A' && idPreffix[0] <= 'Z' ){
 				Dictionary<string,Selectable> selectables = InstantiateUtil.FindSelectables(idPreffix.ToLower());
 				foreach( Selectable selectable in selectables.Values ){
 					// Group members are keyed by object name so they can be matched and reset
