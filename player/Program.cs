@@ -25,6 +25,8 @@ public static class Program {
     }
 
     static void Run(string[] w) {
+        // A path may hold spaces ("Main Camera"): it runs to the end of the line, or to the value.
+        var path = string.Join(" ", w.Skip(1).Take(w[0] == "drag" ? w.Length - 2 : w.Length));
         switch (w[0]) {
             case "frames":
                 for (int i = int.Parse(w[1]); i > 0 && !Engine.quit; i--) {
@@ -35,12 +37,12 @@ public static class Program {
                 }
                 break;
             case "click": case "enter": case "exit": case "down": case "up":
-                EventSystem.current.Send(Find(w[1]), w[0]);
+                EventSystem.current.Send(Find(path), w[0]);
                 break;
             case "drag":
-                var go = Find(w[1]);
+                var go = Find(path);
                 EventSystem.current.Send(go, "down");
-                go.GetComponent<Slider>().value = Number(w[2]);
+                go.GetComponent<Slider>().value = Number(w[w.Length - 1]);
                 EventSystem.current.Send(go, "up");
                 break;
             case "key":
@@ -57,7 +59,7 @@ public static class Program {
                 Input.scrollWheel = Number(w[1]);
                 break;
             case "dump":
-                if (w.Length > 1) Dump(Find(w[1]), w[1]);
+                if (w.Length > 1) Dump(Find(path), path);
                 else foreach (var root in Engine.roots) if (root.activeSelf) Dump(root, root.name);
                 foreach (var p in GL.primitives)
                     Console.WriteLine("GL " + (p.mode == GL.LINES ? "LINES" : "QUADS") + " color=" + Format(p.color) + " vertices=" + p.vertices.Count);

@@ -41,7 +41,7 @@ public class DebugCam : MonoBehaviour {
     private bool _isIdsVisible;
     /// <summary>
     /// Showing adds one IdCanvas under every node in every InstantiateUtil view. Hiding removes
-    /// only the first IdCanvas found per node. Nodes created after showing get no label.
+    /// every IdCanvas under each node. Nodes created after showing get no label.
     /// </summary>
     public bool isIdsVisible {
         set {
@@ -59,7 +59,7 @@ public class DebugCam : MonoBehaviour {
             } else {
                 foreach( var scene in InstantiateUtil.views){
                     foreach( var node in scene.Value){
-                        if(node.Value.GetComponentInChildren<IdCanvas>()) Destroy(node.Value.GetComponentInChildren<IdCanvas>().gameObject);
+                        foreach(var idCanvas in node.Value.GetComponentsInChildren<IdCanvas>()) Destroy(idCanvas.gameObject);
                     }
                 }
             }

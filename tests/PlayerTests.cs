@@ -26,7 +26,7 @@ public static class Player {
     }
 
     public static string Field(string line, string name) {
-        return Regex.Match(line, " " + name + "=(\"[^\"]*\"|\\([^)]*\\)|\\S+)").Groups[1].Value;
+        return Regex.Match(line, " " + name + "=(\"[^\"]*\"|\\([^)]*\\)(-\\([^)]*\\))?|\\S+)").Groups[1].Value;
     }
 }
 
