@@ -69,23 +69,33 @@ public class CameraAndPanelTests {
     }
 
     [Fact]
-    public void TheDebugPanelRecordsShowsIdsAndCopiesThePose() {
+    public void RecordingWritesTheVisibilityLog() {
         var log = Path.Combine(AppContext.BaseDirectory, "visibility.log");
         File.Delete(log);
         var output = Player.Run("frames 40", "click MainCanvas/DebugCam/SaveBtn", "frames 1", "dump MainCanvas/DebugCam", "dump MainCanvas/UseCaseUI/Timer",
-            "frames 600", "dump MainCanvas/DebugCam/SaveBtn",
-            "click MainCanvas/DebugCam/ShowIdsBtn", "frames 1", "dump MainNodeView/x-cars", "click MainCanvas/DebugCam/ShowIdsBtn", "frames 1", "dump MainNodeView",
-            "click MainCanvas/DebugCam/CopyBtn", "dump MainCanvas/DebugCam/Log");
+            "frames 600", "dump MainCanvas/DebugCam/SaveBtn");
         Assert.Equal("\"Abort Recording\"", F(output, "MainCanvas/DebugCam/SaveBtn/Text", "text"));
         Assert.Equal("(0.867, 0, 0.133, 0.816)", F(output, "MainCanvas/DebugCam", "color"));
+        Assert.Equal("\"Camera\\n\\nx: 0\\ny: 25\\nz: -25\\nrotX: 45\\nrotY: 0\\nrotZ: 0\"", F(output, "MainCanvas/DebugCam/Log", "text"));
         Assert.Equal("\"00:00:033\"", F(output, "MainCanvas/UseCaseUI/Timer", "text"));
         Assert.Equal("\"Save Visibility Log\"", F(output, "MainCanvas/DebugCam/SaveBtn/Text", "text", 1));
         Assert.StartsWith("Camera\n\nx: 0\ny: 25\nz: -25\n", File.ReadAllText(log));
         Assert.Contains("\nc1: 0.03--...", File.ReadAllText(log));
+    }
+
+    [Fact]
+    public void ShowIdsLabelsEveryViewAndASecondClickTakesThemOff() {
+        var output = Player.Run("frames 10", "click MainCanvas/DebugCam/ShowIdsBtn", "frames 1", "dump MainNodeView/x-cars", "dump MainCanvas/DebugCam/ShowIdsBtn",
+            "click MainCanvas/DebugCam/ShowIdsBtn", "frames 1", "dump MainNodeView");
         Assert.Equal("\"c-2\"", F(output, "MainNodeView/x-cars/c-2/IdCanvas(Clone)/Text", "text"));
         Assert.Equal("\"x-cars\"", F(output, "MainNodeView/x-cars/IdCanvas(Clone)/Text", "text"));
+        Assert.Equal("\"Hide Ids\"", F(output, "MainCanvas/DebugCam/ShowIdsBtn/Text", "text"));
         Assert.DoesNotContain("IdCanvas", output.Substring(output.LastIndexOf("\nMainNodeView ")));
-        Assert.Equal("\"Camera\\nx: 0\\ny: 25\\nz: -25\\nrotX: 45\\nrotY: 0\\nrotZ: 0\"".Replace("Camera\\n", "Camera\\n\\n"), F(output, "MainCanvas/DebugCam/Log", "text"));
-        Assert.Contains("clipboard: <Node xsi:type=\"CamTargetNode\" cameraX=\"0.00\" cameraY=\"25.00\" cameraZ=\"-25.00\" cameraRotationX=\"45.00\"", output);
+    }
+
+    [Fact]
+    public void CopyPutsTheCameraPoseOnTheClipboard() {
+        var output = Player.Run("frames 2", "click MainCanvas/DebugCam/CopyBtn", "dump MainCanvas/DebugCam/CopyBtn");
+        Assert.Contains("clipboard: <Node xsi:type=\"CamTargetNode\" cameraX=\"0.00\" cameraY=\"25.00\" cameraZ=\"-25.00\" cameraRotationX=\"45.00\" cameraRotationY=\"0.00\" cameraRotationZ=\"0.00\" />", output);
     }
 }

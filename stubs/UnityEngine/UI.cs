@@ -163,7 +163,7 @@ namespace UnityEngine.UI {
     }
 
     public class RectOffset {
-        public int left, right, top, bottom;
+        public int right;
     }
 
     public class HorizontalLayoutGroup : MonoBehaviour {
