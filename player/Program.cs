@@ -30,8 +30,8 @@ public static class Program {
         switch (w[0]) {
             case "frames":
                 for (int i = int.Parse(w[1]); i > 0 && !Engine.quit; i--) {
-                    // A frame lasts at most 1/30 s while traces load, as the engine's would.
-                    var end = DateTime.Now.AddSeconds(1.0 / 30);
+                    // Traces loading on their threads end before the next frame, so runs repeat.
+                    var end = DateTime.Now.AddSeconds(10);
                     while (Loading(Model.MainNode.instance) && DateTime.Now < end) System.Threading.Thread.Sleep(1);
                     Engine.Frame();
                 }

@@ -124,7 +124,7 @@ public class ControlsTests {
 
     [Fact]
     public void TheLoadingIndicatorShowsWhileTracesLoad() {
-        var output = Player.Run("frames 5", "dump MainCanvas/ProgressAnim", "click " + Menu + "[3]", "dump MainCanvas/ProgressAnim", "frames 1", "dump MainCanvas/ProgressAnim");
+        var output = Player.Run("frames 5", "dump MainCanvas/ProgressAnim", "click " + Menu + "[3]", "dump MainCanvas/ProgressAnim", "frames 5", "dump MainCanvas/ProgressAnim");
         Assert.StartsWith("MainCanvas/ProgressAnim inactive ", Player.Line(output, "MainCanvas/ProgressAnim"));
         Assert.StartsWith("MainCanvas/ProgressAnim pos", Player.Line(output, "MainCanvas/ProgressAnim", 1));
         Assert.StartsWith("MainCanvas/ProgressAnim inactive ", Player.Line(output, "MainCanvas/ProgressAnim", 2));

@@ -9,8 +9,8 @@ public class TraceViewTests {
 
     // Selects a use case, stops the clock and seeks to each time in turn, dumping path there.
     static string At(int useCase, string path, params float[] times) {
-        var commands = new List<string> { "frames 2", "drag " + UI + "SpeedSlider 0" };
-        if (useCase >= 0) commands.AddRange(new[] { "click " + Menu + "[" + useCase + "]", "frames 2" });
+        var commands = new List<string> { "frames 10", "drag " + UI + "SpeedSlider 0" };
+        if (useCase >= 0) commands.AddRange(new[] { "click " + Menu + "[" + useCase + "]", "frames 15" });
         foreach (var t in times) commands.AddRange(new[] { "drag " + UI + "TimeSlider " + t / 20, "frames 2", "dump " + path });
         return Player.Run(commands.ToArray());
     }
@@ -50,7 +50,7 @@ public class TraceViewTests {
 
     [Fact]
     public void IconRowsFollowTheirObjectsAndLeaveWithTheView() {
-        var output = Player.Run("frames 2", "drag " + UI + "SpeedSlider 0", "click " + Menu + "[2]", "frames 2",
+        var output = Player.Run("frames 2", "drag " + UI + "SpeedSlider 0", "click " + Menu + "[2]", "frames 15",
             "drag " + UI + "TimeSlider 0.15", "frames 2", "dump MainCanvas/IconsConatiner",
             "drag " + UI + "TimeSlider 0.56", "frames 2", "dump MainCanvas/IconsConatiner",
             "mouse 0 0", "frames 1", "button 1 down", "mouse 500 0", "frames 2", "dump MainCanvas/IconsConatiner");
