@@ -123,6 +123,13 @@ public class ControlsTests {
     }
 
     [Fact]
+    public void AUseCaseSelectedASecondTimeBringsItsTraceViewBack() {
+        var output = Player.Run("frames 5", "click " + Menu + "[3]", "frames 5", "click " + Menu + "[3]", "frames 5", "click " + Menu + "[3]", "frames 5", "dump MainCanvas/ChartsContainer");
+        Assert.Single(output.Split('\n'), l => l.StartsWith("MainCanvas/ChartsContainer/ChartView(Clone) "));
+        Assert.Contains("\nMainCanvas/ChartsContainer/ChartView(Clone)/Bar-2-Value-1 ", output);
+    }
+
+    [Fact]
     public void TheLoadingIndicatorShowsWhileTracesLoad() {
         var output = Player.Run("frames 5", "dump MainCanvas/ProgressAnim", "click " + Menu + "[3]", "dump MainCanvas/ProgressAnim", "frames 5", "dump MainCanvas/ProgressAnim");
         Assert.StartsWith("MainCanvas/ProgressAnim inactive ", Player.Line(output, "MainCanvas/ProgressAnim"));

@@ -16,20 +16,22 @@ namespace UnityEngine.Events {
         protected readonly List<T> listeners = new List<T>();
         public void AddListener(T call) { listeners.Add(call); }
         public void RemoveListener(T call) { listeners.Remove(call); }
+        // As in the engine, a listener whose target is a destroyed Object is not called.
+        protected static bool Allowed(T call) { return !(call.Target is UnityEngine.Object o) || o; }
     }
 
-    // Invoke calls a copy of the listener list.
+    // Invoke calls a copy of the listener list, skipping listeners of destroyed objects.
     public class UnityEvent : UnityEventBase<UnityAction> {
-        public void Invoke() { foreach (var l in listeners.ToList()) l(); }
+        public void Invoke() { foreach (var l in listeners.ToList()) if (Allowed(l)) l(); }
     }
     public class UnityEvent<T0> : UnityEventBase<UnityAction<T0>> {
-        public void Invoke(T0 a) { foreach (var l in listeners.ToList()) l(a); }
+        public void Invoke(T0 a) { foreach (var l in listeners.ToList()) if (Allowed(l)) l(a); }
     }
     public class UnityEvent<T0, T1> : UnityEventBase<UnityAction<T0, T1>> {
-        public void Invoke(T0 a, T1 b) { foreach (var l in listeners.ToList()) l(a, b); }
+        public void Invoke(T0 a, T1 b) { foreach (var l in listeners.ToList()) if (Allowed(l)) l(a, b); }
     }
     public class UnityEvent<T0, T1, T2> : UnityEventBase<UnityAction<T0, T1, T2>> {
-        public void Invoke(T0 a, T1 b, T2 c) { foreach (var l in listeners.ToList()) l(a, b, c); }
+        public void Invoke(T0 a, T1 b, T2 c) { foreach (var l in listeners.ToList()) if (Allowed(l)) l(a, b, c); }
     }
 }
 
