@@ -30,7 +30,7 @@ public static class Program {
         switch (w[0]) {
             case "frames":
                 for (int i = int.Parse(w[1]); i > 0 && !Engine.quit; i--) {
-                    // Traces loading on their threads end before the next frame, so runs repeat.
+                    // Each trace's load thread ends before the next frame, so runs repeat.
                     var end = DateTime.Now.AddSeconds(10);
                     while (Loading(Model.MainNode.instance) && DateTime.Now < end) System.Threading.Thread.Sleep(1);
                     Engine.Frame();
@@ -70,8 +70,12 @@ public static class Program {
         }
     }
 
+    // The load thread is the trace's own: it clears isLoading before it sets isLoaded.
+    static readonly System.Reflection.FieldInfo loadThread = typeof(Model.TraceNode).GetField("loadThread",
+        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
     static bool Loading(Model.Node node) {
-        if (node is Model.TraceNode trace && trace.isLoading) return true;
+        if (node is Model.TraceNode trace && (loadThread.GetValue(trace) as System.Threading.Thread)?.IsAlive == true) return true;
         return new[] { node.childs, node.exclusiveChilds }.Any(list => list != null && list.Any(Loading));
     }
 

@@ -130,6 +130,12 @@ public class ControlsTests {
     }
 
     [Fact]
+    public void LinesSelectedAgainAfterChartDrawInTheirFirstFrame() {
+        var output = Player.Run("frames 5", "click " + Menu + "[0]", "frames 5", "click " + Menu + "[3]", "frames 5", "click " + Menu + "[0]", "frames 1", "dump MainNodeView/x-uc-lines");
+        Assert.Contains("\nGL QUADS color=(1, 0, 0, 1) vertices=48\n", output);
+    }
+
+    [Fact]
     public void TheLoadingIndicatorShowsWhileTracesLoad() {
         var output = Player.Run("frames 5", "dump MainCanvas/ProgressAnim", "click " + Menu + "[3]", "dump MainCanvas/ProgressAnim", "frames 5", "dump MainCanvas/ProgressAnim");
         Assert.StartsWith("MainCanvas/ProgressAnim inactive ", Player.Line(output, "MainCanvas/ProgressAnim"));

@@ -25,17 +25,13 @@ namespace UnityEngine {
             Time.deltaTime = Time.unscaledDeltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
             GL.primitives.Clear();
-            List<Behaviour> pending;
-            while ((pending = behaviours.Where(b => b.awoken && !b.started && b.isActiveAndEnabled).ToList()).Count > 0)
-                foreach (var b in pending) {
-                    if (b.started || !b.isActiveAndEnabled) continue;
-                    b.started = true;
-                    Call(b, "Start");
-                }
+            StartPending();
             foreach (var b in behaviours.ToList())
                 if (b.started && b.isActiveAndEnabled) Call(b, "Update");
             foreach (var co in coroutines.ToList())
                 if (co.frame < Time.frameCount && !Step(co)) coroutines.Remove(co);
+            // Objects made during Update or a coroutine step start before the frame is rendered.
+            StartPending();
             var cam = Camera.main;
             if (cam != null)
                 foreach (var b in behaviours.Where(b => b.gameObject == cam.gameObject && b.isActiveAndEnabled).ToList())
@@ -46,6 +42,16 @@ namespace UnityEngine {
                 DestroyNow(obj);
             }
             Input.scrollWheel = 0;
+        }
+
+        private static void StartPending() {
+            List<Behaviour> pending;
+            while ((pending = behaviours.Where(b => b.awoken && !b.started && b.isActiveAndEnabled).ToList()).Count > 0)
+                foreach (var b in pending) {
+                    if (b.started || !b.isActiveAndEnabled) continue;
+                    b.started = true;
+                    Call(b, "Start");
+                }
         }
 
         internal static bool Step(Coroutine co) {
