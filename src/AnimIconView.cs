@@ -25,7 +25,7 @@ public class AnimIconView : MonoBehaviour {
 	public void Refresh(){
 
 		if( iconImg )
-			Destroy( iconImg );
+			Destroy( iconImg.gameObject );
 
 		Icon icon = node.GetIcon(_animIconChange.iconId);
 

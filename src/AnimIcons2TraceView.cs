@@ -134,13 +134,13 @@ public class AnimIcons2TraceView : NodeView {
 	}
 
 	/// <summary>
-	/// Destroys containers on disable; the map keeps its entries, so the destroyed objects are
-	/// still referenced on re-enable.
+	/// Destroys containers on disable and forgets them, so they are made again on re-enable.
 	/// </summary>
 	void OnDisable(){
 		foreach( KeyValuePair<int,Container> container in containers ) {
 			Destroy( container.Value.gameObject );
 		}
+		containers.Clear();
 	}
 
 	class Container {

@@ -88,12 +88,13 @@ public class AnimIconsTraceView : NodeView {
 	}
 
 	/// <summary>
-	/// Destroys live containers when the view is disabled.
+	/// Destroys live containers when the view is disabled and forgets them.
 	/// </summary>
 	void OnDisable(){
 		foreach( KeyValuePair<string,Container> container in containers ) {
 			Destroy( container.Value.gameObject );
 		}
+		containers.Clear();
 	}
 
 	class Container {

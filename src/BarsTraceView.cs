@@ -83,12 +83,13 @@ public class BarsTraceView : NodeView {
 	}
 
 	/// <summary>
-	/// Destroys gauges on disable; the map still references them afterwards.
+	/// Destroys gauges on disable and forgets them, so they are made again on enable.
 	/// </summary>
 	void OnDisable(){
 		foreach( KeyValuePair<string,SelectableAndBars> sb in changed ) {
 			Destroy( sb.Value.barsContainer );
 		}
+		changed.Clear();
 	}
 
 	class SelectableAndBars {

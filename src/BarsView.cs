@@ -22,11 +22,11 @@ public class BarsView : MonoBehaviour {
 		height = barsTraceNode.height;
 		maxValue = barsTraceNode.maxValue;
 
-		// Sized by the value count but filled once per colour, so colours must not outnumber
-		// values.
-		bars = new RectTransform[barsChange.values.Length];
+		// One bar per value that has a colour.
+		bars = new RectTransform[Mathf.Min(colors.Length, barsChange.values.Length)];
 		int count = 0;
 		foreach( Color32 color in colors ){
+			if( count == bars.Length ) break;
 			RawImage bar = new GameObject().AddComponent<RawImage>();
 			bar.color = color;
 			bars[count++] = bar.rectTransform;

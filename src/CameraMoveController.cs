@@ -176,7 +176,7 @@ public class CameraMoveController : MonoBehaviour
       if (Input.GetKey(KeyCode.LeftShift))
       {
         // Holding shift speeds up the longer it is held; each axis is clamped to maxShift.
-        totalRun += Time.fixedDeltaTime;
+        totalRun += Time.unscaledDeltaTime;
         p = p * totalRun * shiftAdd;
         p.x = Mathf.Clamp(p.x, -maxShift, maxShift);
         p.y = Mathf.Clamp(p.y, -maxShift, maxShift);
@@ -188,7 +188,7 @@ public class CameraMoveController : MonoBehaviour
         totalRun = Mathf.Clamp(totalRun * 0.5f, 1f, 1000f);
         p = p * mainSpeed;
       }
-      p = p * Time.fixedDeltaTime;
+      p = p * Time.unscaledDeltaTime;
       Vector3 newPosition = transform.position;
       if (Input.GetKey(KeyCode.V))
       { //If player wants to move on X and Z axis only

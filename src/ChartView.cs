@@ -55,7 +55,7 @@ public class ChartView : MonoBehaviour {
 
 		// Width: label band, padding both sides, then numBars columns with gaps only between them;
 		// 3 bars of 20 with gap 5 give 70.
-		rect.sizeDelta = new Vector2( xLabelHeight + padding*2 + (barWidth+barGap)*numBars - barGap, maxValueHeight + xLabelHeight + padding*2 + barHeight );
+		rect.sizeDelta = new Vector2( yLabelHeight + padding*2 + (barWidth+barGap)*numBars - barGap, maxValueHeight + xLabelHeight + padding*2 + barHeight );
 
 		// Align letters: l or c set horizontal, otherwise right; t or m set vertical, otherwise
 		// bottom.
@@ -120,7 +120,7 @@ public class ChartView : MonoBehaviour {
 				Text multiXLabel = Instantiate( xLabel );
 				multiXLabel.text = chartTraceNode._xLabels[b];
 				multiXLabel.fontSize = xLabelFontSize;
-				multiXLabel.transform.SetParent( transform );
+				multiXLabel.transform.SetParent( transform, false );
 				// Each label spans a bar plus one gap, shifted left by half a gap so the bar sits
 				// centred.
 				multiXLabel.rectTransform.anchoredPosition = new Vector2( yLabelHeight+padding+b*(barWidth+barGap) - barGap/2, xLabelHeight + padding - xLabelDistance );

@@ -100,9 +100,9 @@ public class DebugCam : MonoBehaviour {
     }
 
     public void OnCopy(){
-         // F format uses the current culture, so the decimal separator may be a comma in some
-         // locales.
-         GUIUtility.systemCopyBuffer = string.Format(
+         // F format with the invariant culture, so the decimal separator is a point as the data
+         // file needs.
+         GUIUtility.systemCopyBuffer = string.Format(System.Globalization.CultureInfo.InvariantCulture,
             "<Node xsi:type=\"CamTargetNode\" cameraX=\"{0:F}\" cameraY=\"{1:F}\" cameraZ=\"{2:F}\" cameraRotationX=\"{3:F}\" cameraRotationY=\"{4:F}\" cameraRotationZ=\"{5:F}\" />",
             pos.x, pos.y, pos.z, rot.x, rot.y, rot.z 
             );

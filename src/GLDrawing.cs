@@ -124,8 +124,8 @@ public static class GLDrawing{
 			startAngle %= 2*Mathf.PI;
 			endAngle %= 2*Mathf.PI;
 			// Keeps the sweep positive, so an end angle below the start wraps around instead of
-			// drawing backwards.
-			if (endAngle < startAngle) endAngle+= 2*Mathf.PI;
+			// drawing backwards, and one that wraps onto the start makes a full turn.
+			if (endAngle <= startAngle) endAngle+= 2*Mathf.PI;
 		}
 
         var deltaAngle = endAngle - startAngle;
@@ -173,9 +173,8 @@ public static class GLDrawing{
     }
 
     /// <summary>
-    /// The numDashSubdivisions argument is always overwritten with dash / 4 rounded. A dash under 2
-    /// therefore gives zero subdivisions, and no vertices are produced. The dash count is kept
-    /// between 12 and 72, so real dash lengths differ from the requested ones.
+    /// The numDashSubdivisions argument is always overwritten with dash / 4 rounded, and at least 1.
+    /// The dash count is kept between 12 and 72, so real dash lengths differ from the requested ones.
     /// </summary>
     private static Vector2[] GetDashedCircleVerts(Vector2 center, float radius, float dash, float gap, float thickness, int numDashSubdivisions = 4, float offset = 0){
         var circumference = 2*radius * Mathf.PI;
@@ -184,7 +183,7 @@ public static class GLDrawing{
         // so the pattern rotates by one unit of length per frame.
         var offsetAngle = 2 * Mathf.PI * offset / circumference;
         var numDashes = Math.Max(12, Mathf.Min(72, Mathf.RoundToInt(circumference/period)));
-        numDashSubdivisions = Mathf.RoundToInt(dash / 4);
+        numDashSubdivisions = Math.Max(1, Mathf.RoundToInt(dash / 4));
         var fullDashTotalSubdivisions = numDashes * numDashSubdivisions;
         Vector2[] verts = new Vector2[fullDashTotalSubdivisions * ((thickness==1) ? 2 : 4)];
         if(verts.Length > 4000) Debug.Log("mamy cię " + numDashes);
@@ -199,9 +198,7 @@ public static class GLDrawing{
 	            point = new Vector2(center.x + radius * Mathf.Sin(offsetAngle + angleStep * i), center.y + radius * Mathf.Cos(offsetAngle + angleStep * i));
 	            for( var j=0; j<numDashSubdivisions; j++) {
 	                verts[vertCount++] = point;
-	                // In the thin branch, j starts at 0, so each dash's first segment has zero
-	                // length. Each dash spans one subdivision fewer than in the thick branch.
-	                point = new Vector2(center.x + radius * Mathf.Sin(offsetAngle + angleStep*i + angleStepDashSubdevided * j), center.y + radius * Mathf.Cos(offsetAngle + angleStep*i + angleStepDashSubdevided * j));  
+	                point = new Vector2(center.x + radius * Mathf.Sin(offsetAngle + angleStep*i + angleStepDashSubdevided * (j+1)), center.y + radius * Mathf.Cos(offsetAngle + angleStep*i + angleStepDashSubdevided * (j+1)));  
 	                verts[vertCount++] = point;
 	            }
 	        }
@@ -292,10 +289,9 @@ public static class GLDrawing{
     private static void DrawSolidArc(Vector2 center, float radius, float startAngle, float endAngle, Color color, float thickness){
         var verts = GetSolidArcVerts(center, radius, startAngle, endAngle, thickness, 15);
         if(verts == null ) return;
+        lineMaterial.SetPass(0);
         GL.Begin( thickness == 1 ? GL.LINES : GL.QUADS);
         GL.Color(color);
-        // SetPass is called after GL.Begin here, while DrawLine sets it before any Begin.
-        lineMaterial.SetPass(0);
         foreach ( var v in verts) GL.Vertex(v);
         GL.End();
     }
@@ -362,9 +358,9 @@ public static class GLDrawing{
         // is flattened to 0 below.
         var angle = Quaternion.FromToRotation(Vector3.left,(Vector2)(pos-from));
         modMatrix.SetTRS(pos, angle, Vector3.one);
+        lineMaterial.SetPass(0);
 		GL.Begin( GL.QUADS);
         GL.Color(color);
-        lineMaterial.SetPass(0);
 
         foreach ( var v in arrow) {
         	var vert = modMatrix.MultiplyPoint(v);
@@ -381,8 +377,8 @@ public static class GLDrawing{
     /// </summary>
     private static void DrawDashedCircle(Vector3 center, float radius, float dash, float gap, float thickness, Color color, float offset){
         var verts = GetDashedCircleVerts(center, radius, dash, gap, thickness, 4, offset);
-        GL.Begin( thickness == 1 ? GL.LINES : GL.QUADS);
         lineMaterial.SetPass(0);
+        GL.Begin( thickness == 1 ? GL.LINES : GL.QUADS);
         GL.Color(color);
         foreach ( var v in verts) GL.Vertex3(v.x, v.y, 0);
         GL.End();

@@ -88,8 +88,9 @@ public class GridContainerView : NodeView {
 	Vector3 GetRotation(string name) {
 		switch (name) {
 		case "MadridGridSquare":
-			// Random.Range with ints excludes the upper bound, so this picks 0, 90 or 180 degrees.
-			return new Vector3(0, Random.Range(0, 3) * 90, 0);
+			// Random.Range with ints excludes the upper bound, so this picks 0, 90, 180 or 270
+			// degrees.
+			return new Vector3(0, Random.Range(0, 4) * 90, 0);
 		case "MadridGridRectangle8":
 		case "MadridGridRectangle10":
 			// Rectangles are only turned 0 or 180 degrees, so their footprint stays aligned with

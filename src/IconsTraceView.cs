@@ -48,6 +48,7 @@ public class IconsTraceView : NodeView {
 		
 			// get center of a target wich icons are to be showed (source item where ball came from)
 			selectable = InstantiateUtil.FindSelectable(iconsChange.id1Preffix, iconsChange.id1.ToString());
+			if (selectable == null) continue; // the source item is not on stage
 			// The pixel offsets are multiplied by the canvas scale factor and then turned into
 			// viewport units, so the icons sit at a fixed screen distance above the target.
 			viewportPosition = cam.WorldToViewportPoint(selectable.transform.position + selectable.selectionCenter) + cam.ScreenToViewportPoint(new Vector2(iconsTraceNode.hOffset * canvas.scaleFactor, iconsTraceNode.vOffset * canvas.scaleFactor));
@@ -92,6 +93,7 @@ public class IconsTraceView : NodeView {
 	void OnDisable() {
 		foreach (KeyValuePair<string, Container> item in containers)
 			Destroy(item.Value.gameObject);
+		containers.Clear();
 	}
 
 	// for easier work with containers

@@ -13,7 +13,7 @@ public class ProgressAnim : MonoBehaviour {
   // Update is called once per frame
   void Update()
   {
-    image.fillAmount -= Time.fixedDeltaTime * (image.fillClockwise ? 2 : -2);
+    image.fillAmount -= Time.unscaledDeltaTime * (image.fillClockwise ? 2 : -2);
     // This relies on Image clamping fillAmount to 0 and 1, so the ends are hit exactly and the
     // direction flips.
     if (image.fillAmount == 0f || image.fillAmount == 1f)

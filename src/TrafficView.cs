@@ -61,12 +61,18 @@ public class TrafficView : NodeView {
     
     protected override void Start() {
         cam = Camera.main;
-        MainNodeView.instance.AddTrafficView(this);
         base.Start();
+    }
+
+    /// <summary>
+    /// Registers with the main view each time the view is enabled.
+    /// </summary>
+    void OnEnable() {
+        MainNodeView.instance.AddTrafficView(this);
     }
     
     /// <summary>
-    /// Pairs with the registration in Start; the movables leave the registry with the view.
+    /// Pairs with the registration in OnEnable; the movables leave the registry with the view.
     /// </summary>
     void OnDisable() {
         MainNodeView.instance.RemoveTrafficView(this);

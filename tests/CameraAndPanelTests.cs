@@ -25,15 +25,16 @@ public class CameraAndPanelTests {
 
     [Fact]
     public void KeysMouseAndScrollMoveTheFreeCamera() {
-        var output = Player.Run("frames 2", "key W down", "frames 30", "key W up", "dump Main Camera",
+        var output = Player.Run("frames 2", "drag MainCanvas/UseCaseUI/SpeedSlider 3", "key W down", "frames 30", "key W up", "dump Main Camera",
             "key LeftShift down", "key D down", "frames 30", "key D up", "key LeftShift up", "dump Main Camera",
             "key V down", "key S down", "frames 30", "key S up", "key V up", "key R down", "frames 30", "key R up", "dump Main Camera",
             "mouse 100 100", "frames 1", "button 1 down", "mouse 200 150", "frames 1", "button 1 up", "scroll 0.1", "frames 2", "dump Main Camera");
-        Assert.Equal("(0, 20.757, -20.757)", F(output, "Main Camera", "pos"));
-        Assert.Equal("(19.65, 20.757, -20.757)", F(output, "Main Camera", "pos", 1));
-        Assert.Equal("(19.65, 25, -20.757)", F(output, "Main Camera", "pos", 2));
+        // 10 units a second, whatever the frame rate and the playback speed.
+        Assert.Equal("(0, 17.929, -17.929)", F(output, "Main Camera", "pos"));
+        Assert.Equal("(37.917, 17.929, -17.929)", F(output, "Main Camera", "pos", 1));
+        Assert.Equal("(37.917, 25, -17.929)", F(output, "Main Camera", "pos", 2));
         Assert.Equal("(27.5, 35, 0)", F(output, "Main Camera", "rot", 3));
-        Assert.Equal("(23.466, 21.537, -15.308)", F(output, "Main Camera", "pos", 3));
+        Assert.Equal("(41.732, 21.537, -12.479)", F(output, "Main Camera", "pos", 3));
     }
 
     [Fact]

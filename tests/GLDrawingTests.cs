@@ -20,6 +20,9 @@ public class GLDrawingTests {
         var dashed = Draw(() => GLDrawing.DrawCircle(Vector2.zero, 100, new LineParams(Color.red, 3, dash: 8, gap: 4))).Single();
         Assert.Equal(GL.QUADS, dashed.mode);
         Assert.Equal(52 * 2 * 4, dashed.vertices.Count);
+        var thin = Draw(() => GLDrawing.DrawCircle(Vector2.zero, 100, new LineParams(Color.red, dash: 4, gap: 4))).Single();
+        Assert.Equal(72 * 2, thin.vertices.Count);
+        Assert.Equal(100 * 2 * Mathf.PI / 72 / 2, Vector3.Distance(thin.vertices[0], thin.vertices[1]), 1);
     }
 
     [Fact]
@@ -28,6 +31,9 @@ public class GLDrawingTests {
         Assert.Equal(24, arc.vertices.Count);
         Assert.Equal(0, arc.vertices[0].x, 3);
         Assert.Equal(100, arc.vertices[23].x, 3);
+        var turn = Draw(() => GLDrawing.DrawArc(Vector2.zero, 100, 0, 2 * Mathf.PI, new LineParams(Color.white))).Single();
+        Assert.Equal(42 * 2, turn.vertices.Count);
+        Assert.Equal(-100, turn.vertices[42].y, 3);
         var wave = Draw(() => GLDrawing.DrawWave(Vector2.zero, 10, 30, 10, 0, Mathf.PI, new LineParams(Color.white, 2)));
         Assert.Equal(3, wave.Count);
         Assert.All(wave, p => Assert.Equal(48, p.vertices.Count));

@@ -94,6 +94,16 @@ public class SaveTests {
         Assert.Equal(Tree(first.mainNode), Tree(second.mainNode));
         Assert.Equal(first.mainNode.GetLineParams(2).dash, second.mainNode.GetLineParams(2).dash);
         Assert.Equal("#ff0000,#0000ff", ((ChartTraceNode)Sample.Find(second.mainNode, "chart")).hexColors);
+        // Malformed colours are left out, and a chart with no x labels writes none.
+        var chart = (ChartTraceNode)Sample.Find(second.mainNode, "chart");
+        chart._xLabels = null;
+        chart.hexColors = "#ff0000,bad";
+        ((BarsTraceNode)Sample.Find(second.mainNode, "bars")).hexColors = "#00ff00,#zzzzzz";
+        second.Save(copy);
+        var saved = File.ReadAllText(copy);
+        Assert.Contains("hexColors=\"#ff0000\"", saved);
+        Assert.Contains("hexColors=\"#00ff00\"", saved);
+        Assert.DoesNotContain("xLabels", saved);
     }
 }
 
@@ -194,6 +204,11 @@ public class SelectionTests {
         main.selectedChild = null;
         Assert.True(cars.isSelected);
         Assert.Equal(0, main.disableDefaultCount);
+        // A root with no selectedChildIds has no defaults to bring back.
+        var bare = new MainNode { childs = new[] { new Node { id = "d", isDefault = true } } };
+        bare.disableDefaultCount = 1;
+        bare.disableDefaultCount = 0;
+        Assert.False(bare.childs[0].isSelected);
     }
 
     [Fact]

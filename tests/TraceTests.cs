@@ -37,15 +37,15 @@ public class TraceTests {
     [Fact]
     public void BinaryLineChangesCloseOnANewStyleAndCutOffPastTheDuration() {
         var lines = Sample.Own<LineTraceNode>("bin", w => {
-            w.Write(4);
-            foreach (var (t, style) in new[] { (0f, 1), (5f, 2), (8f, 0), (30f, 1) }) {
-                w.Write(t); w.Write('c'); w.Write(1); w.Write('c'); w.Write(2); w.Write(style);
+            w.Write(5);
+            foreach (var (t, id, style) in new[] { (0f, 1, 1), (2f, 3, 3), (5f, 1, 2), (8f, 1, 0), (30f, 1, 1) }) {
+                w.Write(t); w.Write('c'); w.Write(id); w.Write('c'); w.Write(2); w.Write(style);
             }
         });
         lines.time = 5;
-        Assert.Equal(new[] { 1, 2 }, lines.currentChanges.Select(c => c.styleId).OrderBy(s => s));
+        Assert.Equal(new[] { 1, 2, 3 }, lines.currentChanges.Select(c => c.styleId).OrderBy(s => s));
         lines.time = 9;
-        Assert.Empty(lines.currentChanges);
+        Assert.Equal(3, lines.currentChanges.Single().styleId);
     }
 
     [Fact]
@@ -61,6 +61,11 @@ public class TraceTests {
         Sample.Wait(lines);
         Assert.False(lines.isLoaded);
         Assert.Throws<UnityEngine.UnityException>(() => new LineTraceNode { src = "missing.bin" }.Load());
+        var text = Path.ChangeExtension(file, "txt");
+        File.WriteAllText(text, "");
+        var other = new LineTraceNode { src = Path.GetRelativePath(Main.dataPath, text) };
+        Assert.Throws<UnityEngine.UnityException>(() => other.Load());
+        Assert.False(other.isLoading);
     }
 
     [Fact]
@@ -155,13 +160,23 @@ public class TraceTests {
     }
 
     [Fact]
-    public void ChartStatesFromXmlEndWhereTheNextStarts() {
+    public void ChartStatesEndWhereTheNextStartsAndTheLastStaysOpen() {
         var chart = Sample.Own<ChartTraceNode>("xml", null, "<ArrayOfChartChange>" +
             "<ChartChange startTime=\"0\" endTime=\"10\"><values><float>1</float></values></ChartChange>" +
             "<ChartChange startTime=\"4\" endTime=\"10\"><values><float>2</float></values></ChartChange></ArrayOfChartChange>");
         chart.time = 5;
         Assert.Equal(2, chart.currentChange.values[0]);
         Assert.Equal(4, chart.changes[0].endTime);
+        var file = Path.Combine(Path.GetTempPath(), "chart-" + Guid.NewGuid() + ".bin");
+        using (var w = new BinaryWriter(File.Create(file))) {
+            w.Write(2);
+            foreach (var (t, value) in new[] { (0f, 3f), (5f, 4f) }) { w.Write(t); w.Write((byte)0); w.Write((byte)0); w.Write(value); }
+        }
+        var bin = new ChartTraceNode { src = Path.GetRelativePath(Main.dataPath, file), numBars = 1, hexColors = "#ff0000" };
+        bin.Load();
+        Sample.Wait(bin);
+        bin.time = 7;
+        Assert.Equal(4, bin.currentChange.values[0]);
     }
 
     [Fact]

@@ -120,4 +120,73 @@ public class TraceViewTests {
         Engine.Frame();
         Assert.Equal(Color.white, car.GetComponent<MeshRenderer>().sharedMaterials[0].color);
     }
+
+    static T View<T>(Node node) where T : NodeView {
+        var view = new GameObject(typeof(T).Name).AddComponent<T>();
+        view.node = node;
+        return view;
+    }
+
+    [Fact]
+    public void TraceViewsSkipMissingObjectsAndShowTheirTracesAgainWhenEnabledAgain() {
+        var errors = new StringWriter();
+        var stderr = Console.Error;
+        Console.SetError(errors);
+        var camera = new GameObject("camera").AddComponent<Camera>();
+        camera.transform.localPosition = new Vector3(0, 25, -25);
+        camera.transform.localRotation = Quaternion.Euler(45, 0, 0);
+        var canvas = new GameObject("canvas");
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<MainCanvas>();
+        new GameObject("IconsConatiner").transform.SetParent(canvas.transform, false);
+        var car = new GameObject("q-1");
+        car.AddComponent<Selectable>();
+        InstantiateUtil.RegisterView(car, "q", "1");
+        var icon = new[] { new Icon { id = 1, src = "info.png" } };
+        var icons = new IconsTraceNode();
+        icons.currentChanges.Add(new IconsChange { id1Preffix = "q", id1 = 99 }); // no such object
+        icons.currentChanges.Add(new IconsChange { id1Preffix = "q", id1 = 1 });
+        var bars = new BarsTraceNode { hexColors = "#ff0000", width = 20, height = 40, maxValue = 10 };
+        bars.currentChanges.Add(new BarsChange { idPreffix = "q", id = 1, values = new float[] { 1, 2 } });
+        var anim = new AnimIconsTraceNode { icons = icon };
+        anim.currentTraces.Add(new AnimIcon { id1Preffix = "q", id1 = 1, id2Preffix = "q", id2 = 1, iconId = 1, fullId = "q1q1" });
+        var anim2 = new AnimIcons2TraceNode { icons = icon };
+        anim2.currentTraces.Add(new AnimIcon2 { animId = 1, iconId = 1, id1Preffix = "q", id1 = 1 });
+        var main = new GameObject("main");
+        main.SetActive(false);
+        MainNodeView.instance = main.AddComponent<MainNodeView>();
+        NodeView[] views = { View<IconsTraceView>(icons), View<BarsTraceView>(bars), View<AnimIconsTraceView>(anim),
+            View<AnimIcons2TraceView>(anim2), View<TrafficView>(new TrafficNode { idPrefix = "t", mobileType = "Car" }) };
+        Engine.Frame();
+        foreach (var view in views) view.enabled = false;
+        Engine.Frame();
+        foreach (var view in views) view.enabled = true;
+        Engine.Frame();
+        Engine.Frame();
+        var shown = canvas.transform.Cast<Transform>().Select(t => t.name).ToList();
+        var trafficViews = ((List<TrafficView>)typeof(MainNodeView).GetField("trafficViews", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainNodeView.instance)).ToList();
+        foreach (var root in new[] { camera.gameObject, canvas, car, main }.Concat(views.Select(v => v.gameObject))) UnityEngine.Object.Destroy(root);
+        Engine.Frame();
+        MainNodeView.instance = null;
+        Console.SetError(stderr);
+        Assert.Equal("", errors.ToString());
+        Assert.NotNull(canvas.transform.FindChild("IconsConatiner").FindChild("Icons q1"));
+        Assert.Equal(new[] { "Icon-1", "Anim Icon q1q1", "BarsView(Clone)" }, shown.Take(3));
+        Assert.Equal(views[4], trafficViews.Single());
+    }
+
+    [Fact]
+    public void TheChartLeavesRoomForItsYLabelAndKeepsItsLabelsScale() {
+        var parent = new GameObject("scaled");
+        parent.transform.localScale = new Vector3(0.5f, 0.5f, 1);
+        var view = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/ChartView")).GetComponent<ChartView>();
+        view.transform.SetParent(parent.transform, false);
+        view.chartTraceNode = new ChartTraceNode { numBars = 3, hexColors = "#ff0000", yLabel = "cars", yLabelDistance = 18, xLabels = "A,B,C" };
+        view.Init();
+        // The y label band (18 + 1) and the padding on both sides, then 3 bars of 40 with gaps of 10.
+        Assert.Equal(19 + 60 + 140, ((RectTransform)view.transform).sizeDelta.x);
+        Assert.All(view.transform.Cast<Transform>().Where(t => t.name == "XLabel(Clone)"), t => Assert.Equal(Vector3.one, t.localScale));
+        UnityEngine.Object.Destroy(parent);
+        Engine.Frame();
+    }
 }

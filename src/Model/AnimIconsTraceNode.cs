@@ -152,7 +152,7 @@ namespace Model {
 
         protected override void LoadXmlTraces() {
             Debug.Log("[Load XML TimeStamps] " + path);
-            var fs = new FileStream(path, FileMode.Open);
+            using var fs = new FileStream(path, FileMode.Open);
             var serializer = new XmlSerializer(typeof(AnimIcon2[]));
             traces = (AnimIcon2[])serializer.Deserialize(fs);
             fs.Close();
@@ -169,8 +169,7 @@ namespace Model {
             var dictlast = new Dictionary<int, TimeChange>();
             var list = new List<TimeChange>();
             foreach (var trace in traces) {
-                // A start record is skipped when it equals the previous record for this animId, so
-                // an end followed by an identical start is written once.
+                // A start record is skipped when it equals the previous record for this animId.
                 if (!dictlast.ContainsKey(trace.animId) || dictlast[trace.animId].IsDifferent(trace)) {
                     var change = new TimeChange();
                     change.time = trace.startTime;
@@ -199,7 +198,11 @@ namespace Model {
                     }
                     change.x = !float.IsNaN(trace.xEnd) ? trace.xEnd : trace.xStart;
                     change.y = !float.IsNaN(trace.yEnd) ? trace.yEnd : trace.yStart;
+                    list.Add(change);
 
+                    // The record above gives the target and starts an entry there, which a record
+                    // with iconId 0 at the same time ends.
+                    change = new TimeChange { time = trace.endTime, animId = trace.animId, idPreffix = change.idPreffix, id = change.id, x = change.x, y = change.y };
                     dictlast[trace.animId] = change;
                     list.Add(change);
                 }
@@ -211,7 +214,7 @@ namespace Model {
 
 
 
-            var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
+            using var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
             var bw = new BinaryWriter(fs);
             // Layout: int count, then per record float time, int animId, int iconId, char prefix,
             // int id, float x, float y.
@@ -231,7 +234,7 @@ namespace Model {
         
         protected override void LoadBinTraces() {
             Debug.Log("[Load BIN TimeStamps] " + path);
-            var fs = new FileStream(path, FileMode.Open);
+            using var fs = new FileStream(path, FileMode.Open);
             var br = new BinaryReader(fs);
             var count = br.ReadInt32();
             traces = new AnimIcon2[count];
@@ -366,7 +369,7 @@ namespace Model {
 
         protected override void LoadXmlTraces() {
             Debug.Log("[Load XML TimeStamps] " + path);
-            var fs = new FileStream(path, FileMode.Open);
+            using var fs = new FileStream(path, FileMode.Open);
             var serializer = new XmlSerializer(typeof (AnimIcon[]));
             traces = (AnimIcon[]) serializer.Deserialize(fs);
             fs.Close();
@@ -397,7 +400,7 @@ namespace Model {
 
         protected override void LoadBinTraces() {
             Debug.Log("[Load BIN TimeStamps] " + path);
-            var fs = new FileStream(path, FileMode.Open);
+            using var fs = new FileStream(path, FileMode.Open);
             var br = new BinaryReader(fs);
             var count = br.ReadInt32();
             traces = new AnimIcon[count];
@@ -428,16 +431,17 @@ namespace Model {
 
         private void SaveBin() {
             Debug.Log("[Saving BIN] " + path.Substring(0, path.Length - 3) + "bin");
-            var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
+            using var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
             var bw = new BinaryWriter(fs);
             bw.Write(traces.Length);
             foreach (var trace in traces) {
                 bw.Write(trace.startTime);
                 bw.Write(trace.duration);
-                // Prefixes must be non-empty; only the first character is kept.
+                // Prefixes must be non-empty; only the first character is kept. With no target, a
+                // space stands for the missing id2 prefix.
                 bw.Write(trace.id1Preffix[0]);
                 bw.Write(trace.id1);
-                bw.Write(trace.id2Preffix[0]);
+                bw.Write(trace.id2Preffix != null ? trace.id2Preffix[0] : ' ');
                 bw.Write(trace.id2);
                 bw.Write(trace.iconId);
             }

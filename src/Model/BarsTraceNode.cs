@@ -51,8 +51,7 @@ public class BarsTraceNode : TraceNode {
   public string hexColors {
     get {
       if (colors == null) return null;
-      // The array is sized by numValues, so each color must have parsed for the indexing below to
-      // stay in bounds.
+      // The setter keeps only the good colors, so numValues is also the length of colors.
       string[] hexColorsArray = new string[numValues];
       int i = 0;
       foreach(Color32 color in colors) {
@@ -62,7 +61,7 @@ public class BarsTraceNode : TraceNode {
     }
     set {
       // Entries that fail to parse are logged and skipped, so numValues counts only the good
-      // colors and the tail of colors stays default.
+      // colors and colors is cut to them.
       string[] strArray = value.Split(',');
       colors = new Color32[strArray.Length];
       numValues = 0;
@@ -81,6 +80,7 @@ public class BarsTraceNode : TraceNode {
           Debug.LogError("bad " + str + " color format");
         }
       }
+      Array.Resize(ref colors, numValues);
     }
   }
 
@@ -103,7 +103,7 @@ public class BarsTraceNode : TraceNode {
 
   protected override void LoadXmlTraces() {
     Debug.Log("[Load XML TimeStamps] " + path);
-    FileStream fs = new FileStream(path, FileMode.Open);
+    using FileStream fs = new FileStream(path, FileMode.Open);
     XmlSerializer xs = new XmlSerializer(typeof(BarsChange[]));
     BarsChange[] loadedBarsChanges = (BarsChange[]) xs.Deserialize(fs);
     fs.Close();
@@ -125,7 +125,7 @@ public class BarsTraceNode : TraceNode {
     List<BarsChange> bcs = new List<BarsChange>();
     BarsChange bc;
     Dictionary<string, BarsChange> changeStarts = new Dictionary<string, BarsChange>();
-    FileStream fs = new FileStream(path, FileMode.Open);
+    using FileStream fs = new FileStream(path, FileMode.Open);
     BinaryReader br = new BinaryReader(fs);
     {
       
@@ -218,7 +218,7 @@ public class BarsTraceNode : TraceNode {
     }
     // Records are sorted by time so the reader sees each id's start before its end.
     tbcs = tbcs.OrderBy(t => t.time).ToList();
-    FileStream fs1 = new FileStream(path.Substring(0, path.Length-3) + "bin", FileMode.Create);
+    using FileStream fs1 = new FileStream(path.Substring(0, path.Length-3) + "bin", FileMode.Create);
     BinaryWriter writer = new BinaryWriter(fs1);
     writer.Write(tbcs.Count);
     foreach(TimeBarsChange change in tbcs)

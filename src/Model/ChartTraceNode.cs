@@ -44,7 +44,7 @@ namespace Model {
     [XmlAttribute]
     public string xLabels {
       get {
-        return String.Join(",", _xLabels);
+        return _xLabels != null ? String.Join(",", _xLabels) : null;
       }
       set {
         // This null check has no effect; a null value would throw on Split.
@@ -106,6 +106,7 @@ namespace Model {
             Debug.LogError("bad " + str + " color format");
           }
         }
+        Array.Resize(ref colors, numValues);
       }
     }
 
@@ -143,7 +144,7 @@ namespace Model {
 
   	protected override void LoadXmlTraces() {
   	  Debug.Log("[Load XML TimeStamps] " + path);
-      FileStream fs = new FileStream(path, FileMode.Open);
+      using FileStream fs = new FileStream(path, FileMode.Open);
       XmlSerializer xs = new XmlSerializer(typeof(ChartChange[]));
       ChartChange[] loadedChartChanges = (ChartChange[]) xs.Deserialize(fs);
       ChartChange prev = null;
@@ -172,7 +173,7 @@ namespace Model {
     {
       Debug.Log("[Load BIN Traces] " + path);
       Dictionary<float,TimeChartMultiChange> changesDictionary = new Dictionary<float,TimeChartMultiChange>();
-      FileStream fs = new FileStream(path, FileMode.Open);
+      using FileStream fs = new FileStream(path, FileMode.Open);
       BinaryReader br = new BinaryReader(fs);
       {
         
@@ -228,6 +229,8 @@ namespace Model {
         }
 
       }
+      // The last state, if still open, lasts to the end.
+      if (prevChange != null) outChanges.Add(prevChange.GetChartChange());
       if (!_isLoading) {
         Debug.Log("[Loading BIN Aborted] " + path);
         this.changes = null;
@@ -363,7 +366,7 @@ namespace Model {
           }
       }
       tcc = tcc.OrderBy(tbc => tbc.time).ToList();
-      FileStream fs1 = new FileStream(path.Substring(0, path.Length-3) + "bin", FileMode.Create);
+      using FileStream fs1 = new FileStream(path.Substring(0, path.Length-3) + "bin", FileMode.Create);
       BinaryWriter writer = new BinaryWriter(fs1);
       writer.Write(tcc.Count);
       foreach(TimeChartChange tc in tcc)

@@ -43,7 +43,7 @@ namespace Model {
       List<ColorChange> ccs = new List<ColorChange>();
       ColorChange cc;
       Dictionary<string, ColorChange> changeStarts = new Dictionary<string, ColorChange>();
-      FileStream fs = new FileStream(path, FileMode.Open);
+      using FileStream fs = new FileStream(path, FileMode.Open);
       BinaryReader br = new BinaryReader(fs);
       {
         
@@ -98,7 +98,7 @@ namespace Model {
 
     protected override void LoadXmlTraces() {
       Debug.Log("[Load XML TimeStamps] " + path);
-      FileStream fs = new FileStream(path, FileMode.Open);
+      using FileStream fs = new FileStream(path, FileMode.Open);
       XmlSerializer xs = new XmlSerializer(typeof(ColorChange[]));
       this.colorChanges = (ColorChange[]) xs.Deserialize(fs);
       fs.Close();
@@ -110,7 +110,7 @@ namespace Model {
     private void SaveXml() {
       Debug.Log("[Saving XML] " + path.Substring(0, path.Length-3) + "xml");
       XmlSerializer xs = new XmlSerializer(typeof(ColorChange[]));
-      FileStream fs = new FileStream(path.Substring(0, path.Length-3) + "xml", FileMode.Create);
+      using FileStream fs = new FileStream(path.Substring(0, path.Length-3) + "xml", FileMode.Create);
       xs.Serialize(fs, this.colorChanges);
       fs.Close();
       Debug.Log("[Saving XML complete] " + path.Substring(0, path.Length-3) + "xml");
@@ -141,7 +141,7 @@ namespace Model {
         tccs.Add(tcc);
       }
       tccs = tccs.OrderBy(t => t.time).ToList();
-      FileStream fs1 = new FileStream(path.Substring(0, path.Length-3) + "bin", FileMode.Create);
+      using FileStream fs1 = new FileStream(path.Substring(0, path.Length-3) + "bin", FileMode.Create);
       BinaryWriter writer = new BinaryWriter(fs1);
       writer.Write(tccs.Count);
       foreach(TimeColorChange change in tccs)

@@ -83,7 +83,7 @@ namespace Model {
 
 		protected override void LoadXmlTraces() {
 			Debug.Log("[Load XML TimeStamps] " + path);
-			var fs = new FileStream(path, FileMode.Open);
+			using var fs = new FileStream(path, FileMode.Open);
 			var xSer = new XmlSerializer(typeof(IconsChange[]));
 			changes = (IconsChange[])xSer.Deserialize(fs);
 			fs.Close();
@@ -96,7 +96,7 @@ namespace Model {
 
 		protected override void LoadBinTraces() {
 			Debug.Log("[Load BIN] " + path);
-			var fs = new FileStream(path, FileMode.Open);
+			using var fs = new FileStream(path, FileMode.Open);
 			var br = new BinaryReader(fs);
 			var dic = new Dictionary<string, IconsChange>();
 			var list = new List<IconsChange>();
@@ -189,10 +189,12 @@ namespace Model {
 				if (dic.ContainsKey(change.fullId)) {
 					prevChange = dic[change.fullId];
 					// A gap between intervals is written as a CLEAR, and the next change then
-					// re-adds all its icons through the new-marker branch. Otherwise only the icon
-					// differences are written.
+					// re-adds all its icons. Otherwise only the icon differences are written.
 					if (prevChange.endTime < change.startTime) {
 						list.Add(TimeIconChange.GetByIconChange(prevChange, prevChange.endTime, CLEAR));
+						foreach (var iconId in change.iconIds) {
+							list.Add(TimeIconChange.GetByIconChange(change, change.startTime, ADD, iconId));
+						}
 					}
 					else {
 						var idsToCheck = change.iconIds.ToList();
@@ -223,7 +225,7 @@ namespace Model {
 			}
 			// Swaps the last three characters of path for "bin", so path must end in a
 			// three-letter extension.
-			var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
+			using var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
 			var bw = new BinaryWriter(fs);
 			bw.Write(list.Count);
 			var i = 0;

@@ -39,7 +39,7 @@ namespace Model {
 
 		protected override void LoadXmlTraces() {
 			Debug.Log("[Load XML TimeStamps] " + path);
-			var fs = new FileStream(path, FileMode.Open);
+			using var fs = new FileStream(path, FileMode.Open);
 			var xSer = new XmlSerializer(typeof(LineChange[]));
 			lineChanges = (LineChange[])xSer.Deserialize(fs);
 			fs.Close();
@@ -72,7 +72,7 @@ namespace Model {
 			}
 			// Ends and starts are merged in time order, so a reader sees them in sequence.
 			list = list.OrderBy(tcc => tcc.time).ToList();
-			var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
+			using var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
 			var bw = new BinaryWriter(fs);
 			bw.Write(list.Count);
 			foreach (TimeLineChange tcc in list) {
@@ -92,7 +92,7 @@ namespace Model {
 			var list = new List<LineChange>();
 			LineChange c;
 			var dic = new Dictionary<string, LineChange>();
-			var fs = new FileStream(path, FileMode.Open);
+			using var fs = new FileStream(path, FileMode.Open);
 			var br = new BinaryReader(fs);
 			int num = br.ReadInt32();
 			var time = 0.0f;
@@ -145,6 +145,8 @@ namespace Model {
 				UnityEngine.Debug.Log("-close- " + fs.Position + " / " + fs.Length);
 				fs.Close();
 			}
+			// Lines still open at the cut-off or at the end of the data stay open to the end.
+			list.AddRange(dic.Values);
 			// Only an abort by clearing _isLoading discards the result.
 			if (!_isLoading) {
 				UnityEngine.Debug.Log("[Loading BIN Aborted] " + path);

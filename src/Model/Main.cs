@@ -15,9 +15,10 @@ namespace Model {
         private static Main mInstance;
 
         /// <summary>
-        /// On Android, streaming assets are inside the APK and need the jar URL prefix.
+        /// On Android, streaming assets are inside the APK, and their path already holds the jar URL
+        /// prefix.
         /// </summary>
-        public static string mainPath = (Application.platform == RuntimePlatform.Android ? "jar:file://" : string.Empty) + Application.streamingAssetsPath;
+        public static string mainPath = Application.streamingAssetsPath;
         public static string dataPath = mainPath + Path.DirectorySeparatorChar + "Data" + Path.DirectorySeparatorChar;
         private static string dataFilePath = dataPath + "main.xml";
         /// <summary>
@@ -50,7 +51,7 @@ namespace Model {
         public static Main Load() {
             var streamingPath = UnityEngine.Application.streamingAssetsPath;
             // Not used on Android: FileStream cannot open a jar URL.
-            var fs = new FileStream(dataFilePath, FileMode.Open);
+            using var fs = new FileStream(dataFilePath, FileMode.Open);
             var serializer = new XmlSerializer(typeof (Main), extraTypes);
             mInstance = (Main) serializer.Deserialize(fs);
             fs.Close();
@@ -63,11 +64,14 @@ namespace Model {
             string pathMain = "jar:file://" + Application.dataPath + "!/assets/" + "Data/";
             WWW www = new WWW(pathMain + "main.xml");
             Debug.Log(" [??www.isDone??] " + www.isDone);
-            String[] items = Directory.GetFiles("jar:file://" + Application.dataPath + "!/assets");
-            foreach (string item in items) {
-                
+            // A jar URL is no directory, so the listing fails there and loading goes on.
+            try {
+                String[] items = Directory.GetFiles("jar:file://" + Application.dataPath + "!/assets");
+                foreach (string item in items) {
                     Debug.Log(item);
-                
+                }
+            } catch (Exception e) {
+                Debug.Log(e.Message);
             }
             Debug.Log("end");
             do {
@@ -79,6 +83,7 @@ namespace Model {
 
             mInstance = (Main)serializer.Deserialize(new StringReader(www.text));
             Debug.Log("------------------" + mInstance + "--------------------------");
+            mInstance.PostSerialization();
             return mInstance;
         }
 
@@ -114,7 +119,7 @@ namespace Model {
         public void Save(string path = null) {
             var serializer = new XmlSerializer(typeof (Main), extraTypes);
             // Overwrites main.xml when no path is given.
-            var fs = new FileStream(path ?? dataFilePath, FileMode.Create);
+            using var fs = new FileStream(path ?? dataFilePath, FileMode.Create);
             serializer.Serialize(fs, this);
             fs.Close();
             Debug.Log("Saved...");

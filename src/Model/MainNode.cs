@@ -190,8 +190,9 @@ namespace Model {
 					}
 					else {
 						// Operator precedence: this reads as (not selected and "all") or id
-						// listed, so a listed child is reselected even when already selected.
-						if (!child.isSelected && _selectedChildIds.IndexOf("all") != -1 || _selectedChildIds.IndexOf(child.id) != -1) {
+						// listed, so a listed child is reselected even when already selected. With
+						// no list, nothing is restored.
+						if (_selectedChildIds != null && (!child.isSelected && _selectedChildIds.IndexOf("all") != -1 || _selectedChildIds.IndexOf(child.id) != -1)) {
 							child.isSelected = true;
 						}
 					}

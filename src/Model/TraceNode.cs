@@ -99,8 +99,8 @@ namespace Model
       // reader.
       isLoading = true;
 
-      // Only "bin" and "xml" endings create a thread; any other ending leaves loadThread unset, or
-      // holding an earlier thread, when Start is called.
+      // Only "bin" and "xml" endings create a thread; any other ending throws and leaves the node
+      // free to load again.
       switch (_src.Substring(_src.Length - 3))
       {
         case "bin":
@@ -110,6 +110,9 @@ namespace Model
         case "xml":
           loadThread = new Thread(LoadXmlTraces, 1024 * 1024 * 100);
           break;
+        default:
+          isLoading = false;
+          throw new UnityException("File " + path + " is neither bin nor xml!");
       }
       loadThread.Start();
     }

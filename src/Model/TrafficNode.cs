@@ -70,9 +70,8 @@ namespace Model
     }
 
     /// <summary>
-    /// The layout written here is a leading count followed by, for each step, its trace count and
-    /// the fields of each position. LoadBinTraces reads that leading count as numSteps, while this
-    /// writes the total number of traces.
+    /// The layout written here is a leading count of steps followed by, for each step, its trace
+    /// count and the fields of each position, the angle mirrored back as LoadBinTraces reads it.
     /// </summary>
     private void SaveBin()
     {
@@ -82,9 +81,9 @@ namespace Model
       {
         numTraces += n.traces.Length;
       }
-      FileStream fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
+      using FileStream fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
       BinaryWriter w = new BinaryWriter(fs);
-      w.Write(numTraces);
+      w.Write(this.steps.Length);
       foreach (TimeStamp t in this.steps)
       {
         w.Write(t.traces.Length);
@@ -93,7 +92,7 @@ namespace Model
           w.Write(position.id);
           w.Write(position.x);
           w.Write(position.y);
-          w.Write(position.angle);
+          w.Write(180f - position.angle);
           w.Write(position.indexOfNext);
         }
       }
@@ -105,7 +104,7 @@ namespace Model
     {
       Debug.Log("[Load BIN Traces] " + path);
 
-      FileStream fs = new FileStream(path, FileMode.Open);
+      using FileStream fs = new FileStream(path, FileMode.Open);
       BinaryReader r = new BinaryReader(fs);
 
       numSteps = r.ReadInt32();

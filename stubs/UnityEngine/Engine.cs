@@ -98,6 +98,7 @@ namespace UnityEngine {
             if (b.awoken) return;
             b.awoken = true;
             Call(b, "Awake");
+            if (b.isActiveAndEnabled) Call(b, "OnEnable");
         }
 
         internal static void AwakeAll(GameObject go) {

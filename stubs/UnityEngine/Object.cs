@@ -70,9 +70,12 @@ namespace UnityEngine {
         public void SetActive(bool value) {
             if (activeSelfValue == value) return;
             var before = Engine.Behaviours(this).Where(b => b.isActiveAndEnabled).ToList();
+            var awoken = Engine.Behaviours(this).Where(b => b.awoken).ToList();
             activeSelfValue = value;
-            if (value) Engine.AwakeAll(this);
-            else foreach (var b in before) Engine.Call(b, "OnDisable");
+            if (value) {
+                Engine.AwakeAll(this);
+                foreach (var b in awoken) if (b.isActiveAndEnabled) Engine.Call(b, "OnEnable");
+            } else foreach (var b in before) Engine.Call(b, "OnDisable");
         }
 
         public T AddComponent<T>() where T : Component {
@@ -143,6 +146,7 @@ namespace UnityEngine {
                 bool wasActive = isActiveAndEnabled;
                 _enabled = value;
                 if (wasActive) Engine.Call(this, "OnDisable");
+                else if (isActiveAndEnabled && awoken) Engine.Call(this, "OnEnable");
             }
         }
 
