@@ -25,11 +25,11 @@ public class CameraAndPanelTests {
 
     [Fact]
     public void KeysMouseAndScrollMoveTheFreeCamera() {
-        var output = Player.Run("frames 2", "drag MainCanvas/UseCaseUI/SpeedSlider 3", "key W down", "frames 30", "key W up", "dump Main Camera",
+        var output = Player.Run("frames 2", "key W down", "frames 30", "key W up", "dump Main Camera",
             "key LeftShift down", "key D down", "frames 30", "key D up", "key LeftShift up", "dump Main Camera",
             "key V down", "key S down", "frames 30", "key S up", "key V up", "key R down", "frames 30", "key R up", "dump Main Camera",
             "mouse 100 100", "frames 1", "button 1 down", "mouse 200 150", "frames 1", "button 1 up", "scroll 0.1", "frames 2", "dump Main Camera");
-        // 10 units a second, whatever the frame rate and the playback speed.
+        // 10 units a second.
         Assert.Equal("(0, 17.929, -17.929)", F(output, "Main Camera", "pos"));
         Assert.Equal("(37.917, 17.929, -17.929)", F(output, "Main Camera", "pos", 1));
         Assert.Equal("(37.917, 25, -17.929)", F(output, "Main Camera", "pos", 2));

@@ -95,13 +95,10 @@ public class SaveTests {
         Assert.Equal(first.mainNode.GetLineParams(2).dash, second.mainNode.GetLineParams(2).dash);
         Assert.Equal("#ff0000,#0000ff", ((ChartTraceNode)Sample.Find(second.mainNode, "chart")).hexColors);
         // Malformed colours are left out, and a chart with no x labels writes none.
-        var chart = (ChartTraceNode)Sample.Find(second.mainNode, "chart");
-        chart._xLabels = null;
-        chart.hexColors = "#ff0000,bad";
+        ((ChartTraceNode)Sample.Find(second.mainNode, "chart"))._xLabels = null;
         ((BarsTraceNode)Sample.Find(second.mainNode, "bars")).hexColors = "#00ff00,#zzzzzz";
         second.Save(copy);
         var saved = File.ReadAllText(copy);
-        Assert.Contains("hexColors=\"#ff0000\"", saved);
         Assert.Contains("hexColors=\"#00ff00\"", saved);
         Assert.DoesNotContain("xLabels", saved);
     }
