@@ -1,6 +1,6 @@
 using Xunit;
 
-// Jobs 17, 18 and 23 to 27 from the start: the picture popup, the camera, following a car and
+// From the start: the picture popup, the camera, following a car and
 // the debug panel.
 public class CameraAndPanelTests {
     const string Menu = "MainCanvas/Drawer/Container/MenuContainer/MenuToggle(Clone)";

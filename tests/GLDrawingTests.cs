@@ -2,7 +2,7 @@ using Model;
 using UnityEngine;
 using Xunit;
 
-// Job 29: the overlay drawing calls, read back from the primitives GL recorded.
+// The overlay drawing calls, read back from the primitives GL recorded.
 public class GLDrawingTests {
     static List<GL.Primitive> Draw(Action draw) {
         GL.primitives.Clear();

@@ -4,7 +4,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Jobs 3 to 6 through the model as the program joins it: Main.Load of the sample, selection,
+// The model as the program joins it: Main.Load of the sample, selection,
 // the clock through MainNode.time, waiting for the load thread.
 public static class Sample {
     public static MainNode Load() { return Main.Load().mainNode; }

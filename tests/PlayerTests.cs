@@ -42,7 +42,7 @@ public class PlayerTests {
     }
 }
 
-// Issue jobs 19 to 22 and 28 from the start: the drawer, play/pause, sliders, loading and exit.
+// From the start: the drawer, play/pause, sliders, loading and exit.
 public class ControlsTests {
     const string Menu = "MainCanvas/Drawer/Container/MenuContainer/MenuToggle(Clone)";
     const string Rows = "MainCanvas/Drawer/Container/";

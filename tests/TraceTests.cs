@@ -1,7 +1,7 @@
 using Model;
 using Xunit;
 
-// Jobs 7 to 15 on the sample through the model, then each trace type's rules on the tests' own
+// The traces on the sample through the model, then each trace type's rules on the tests' own
 // files, from XML and from binary.
 public class TraceTests {
     static List<string> Ids<T>(IEnumerable<T> changes, Func<T, string> id) { return changes.Select(id).OrderBy(s => s).ToList(); }

@@ -2,7 +2,7 @@ using Model;
 using UnityEngine;
 using Xunit;
 
-// Jobs 7 to 16 from the start: each trace view shows its trace on the sample.
+// From the start: each trace view shows its trace on the sample.
 public class TraceViewTests {
     const string Menu = "MainCanvas/Drawer/Container/MenuContainer/MenuToggle(Clone)";
     const string UI = "MainCanvas/UseCaseUI/";
