@@ -63,7 +63,7 @@ public class AnimIconsTraceView : NodeView {
 					newContainers.Remove(contId);
 				}
 				else {
-					container = new Container( (GameObject)GameObject.Instantiate(containerPrefab), contId );
+					container = new Container( GameObject.Instantiate(containerPrefab), contId );
 					container.transform.SetParent(canvas.transform, false);
 					// Sibling index 0 places icons behind other canvas elements.
 					container.transform.SetSiblingIndex(0);

@@ -52,7 +52,7 @@ public class BarsTraceView : NodeView {
 				else {
 					// The container is 20 wider and 30 taller than the bars, matching the 10 side
 					// inset and 20 bottom inset that BarsView uses.
-					GameObject barsContainer = (GameObject)GameObject.Instantiate(barsContainerPrefab);
+					GameObject barsContainer = GameObject.Instantiate(barsContainerPrefab);
 					RectTransform barsContainerTrans = barsContainer.GetComponent<RectTransform>();
 					barsContainerTrans.SetParent(canvas.transform, false);
 					barsContainerTrans.SetSiblingIndex(0);

@@ -39,7 +39,7 @@ public class GridContainerView : NodeView {
 				// and copy 4 goes to column 1, row 1.
 				int count = gridNode.repeatH * gridNode.repeatV;
 				for (int i = 0; i < count; i++) {
-					(Instantiate(viewPrototype, new Vector3(i % gridNode.repeatH * gridNode.hOffset, 0, Mathf.Ceil(i / gridNode.repeatH) * gridNode.vOffset), Quaternion.identity) as GameObject).transform.SetParent(selectedChildView.transform);
+					Instantiate(viewPrototype, new Vector3(i % gridNode.repeatH * gridNode.hOffset, 0, Mathf.Ceil(i / gridNode.repeatH) * gridNode.vOffset), Quaternion.identity).transform.SetParent(selectedChildView.transform);
 				}
 			} else {
 				selectedChildView = Instantiate(Resources.Load("Prefabs" + Path.AltDirectorySeparatorChar + gridNode.viewType)) as GameObject;

@@ -73,7 +73,7 @@ public class LightsView : NodeView {
 			break;
 		case "yellow":
 			phaseMaterial = yellow;
-			phaseMaterial.SetColor("_EmissionColor", new Color(1, (float)0.8, 0)); 
+			phaseMaterial.SetColor("_EmissionColor", new Color(1, 0.8f, 0)); 
 			break;
 		case "green":
 		// For flashing green, the lamp starts lit here and Update then toggles it.

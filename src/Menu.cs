@@ -15,7 +15,7 @@ public class Menu : MonoBehaviour
         MenuToggle toggle;
         foreach (var node in Model.Main.instance.mainNode.exclusiveChilds)
         {
-            toggle = (Instantiate(prefab) as GameObject).GetComponent<MenuToggle>();
+            toggle = Instantiate(prefab).GetComponent<MenuToggle>();
             toggle.label = node.label;
             // False keeps the prefab's local layout instead of preserving its world position under
             // the new parent.

@@ -34,7 +34,7 @@ public class Submenu : MonoBehaviour
                 int i = 0;
                 foreach (var node in value.exclusiveChilds)
                 {
-                    toggle = (Instantiate(togglePrefab) as GameObject).GetComponent<MenuToggle>();
+                    toggle = Instantiate(togglePrefab).GetComponent<MenuToggle>();
                     toggle.label = node.label;
                     toggle.transform.SetParent(transform);
                     toggle.transform.localScale = Vector3.one;

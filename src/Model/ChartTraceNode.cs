@@ -372,8 +372,8 @@ namespace Model {
       foreach(TimeChartChange tc in tcc)
       {
         writer.Write(tc.time);
-        writer.Write(Convert.ToByte(tc.barIndex));
-        writer.Write(Convert.ToByte(tc.valueIndex));
+        writer.Write(tc.barIndex);
+        writer.Write(tc.valueIndex);
         writer.Write(tc.value);
       }
       fs1.Close();

@@ -33,7 +33,7 @@ public class ColorChange {
         (byte)((value & 0xFF0000) >> 16),
         (byte)((value & 0xFF00) >> 8),
         (byte)(value & 0xFF),
-        (byte)255
+        255
       );
     }
   }

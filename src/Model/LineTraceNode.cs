@@ -101,7 +101,7 @@ namespace Model {
 					time = br.ReadSingle();
 					// Records after the scene duration are skipped along with all records that
 					// follow.
-					if (time > (float)_duration) {
+					if (time > _duration) {
 						UnityEngine.Debug.Log("* cutting off *");
 						break;
 					}
