@@ -61,8 +61,6 @@ public class BarsTraceView : NodeView {
 					sb.barsView.barsChange = barsChange;
 					sb.barsView.barsTraceNode = barsTraceNode;
 				}
-				// Keeps the object found on first creation; the freshly found one is replaced.
-				selectable = sb.selectable;
 				sb.rectTransform.anchorMin = pos;
 				sb.rectTransform.anchorMax = pos;
 				// Refresh returns early until BarsView.Start has created the bars, so a new gauge

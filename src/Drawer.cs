@@ -224,8 +224,6 @@ public class Drawer : MonoBehaviour
         submenu = submenuContainer.GetComponent<Submenu>();
         subSubmenuContainer = (RectTransform)container.FindChild("SubSubmenuContainer");
         subSubmenu = subSubmenuContainer.GetComponent<Submenu>();
-        subSubmenuContainer = (RectTransform)container.FindChild("SubSubmenuContainer");
-        subSubmenu = subSubmenuContainer.GetComponent<Submenu>();
         subSubSubmenuContainer = (RectTransform)container.FindChild("SubSubSubmenuContainer");
         subSubSubmenu = subSubSubmenuContainer.GetComponent<Submenu>();
 

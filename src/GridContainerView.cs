@@ -80,7 +80,7 @@ public class GridContainerView : NodeView {
 		// The replacement takes the world position of the removed mesh plus a small per-prefab
 		// lift, and gets a random rotation.
 		Transform replacerTransform = (Instantiate(prefab, removed.transform.position + GetPostion(name), Quaternion.Euler(GetRotation(name))) as GameObject).transform;
-		replacerTransform.transform.SetParent(removed.transform.parent);
+		replacerTransform.SetParent(removed.transform.parent);
 		Destroy(removed.gameObject);
 	}
 

@@ -122,7 +122,7 @@ public class PopupContainer : MonoBehaviour {
         float width = content.texture.width;
         float height = content.texture.height;
         var selfTransform = transform as RectTransform;
-        var parentTransform = transform.parent.transform as RectTransform;
+        var parentTransform = transform.parent as RectTransform;
         // Available area is the parent size shrunk by this rect's insets.
         var maxSize = parentTransform.sizeDelta - selfTransform.offsetMin + selfTransform.offsetMax;
     

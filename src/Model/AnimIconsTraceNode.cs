@@ -304,7 +304,6 @@ namespace Model {
             Debug.Log("[Loading BIN Complete] " + path);
             isLoading = false;
             isLoaded = true;
-            fs.Close();
         }
     }
 
@@ -426,7 +425,6 @@ namespace Model {
             Debug.Log("[Loading BIN Complete] " + path);
             isLoading = false;
             isLoaded = true;
-            fs.Close();
         }
 
         private void SaveBin() {

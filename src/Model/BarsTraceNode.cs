@@ -105,10 +105,9 @@ public class BarsTraceNode : TraceNode {
     Debug.Log("[Load XML TimeStamps] " + path);
     using FileStream fs = new FileStream(path, FileMode.Open);
     XmlSerializer xs = new XmlSerializer(typeof(BarsChange[]));
-    BarsChange[] loadedBarsChanges = (BarsChange[]) xs.Deserialize(fs);
+    changes = (BarsChange[]) xs.Deserialize(fs);
     fs.Close();
     Debug.Log("[Loading XML Complete]");
-    changes = loadedBarsChanges;
     // Sorted by start so overlap trimming compares neighbours in time order.
     changes = changes.OrderBy(c => c.startTime).ToArray();
     isLoading = false;

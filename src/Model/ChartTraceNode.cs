@@ -47,8 +47,6 @@ namespace Model {
         return _xLabels != null ? String.Join(",", _xLabels) : null;
       }
       set {
-        // This null check has no effect; a null value would throw on Split.
-        if (_xLabels == null) _xLabels = null;
         _xLabels = value.Split(',');
       }
     }

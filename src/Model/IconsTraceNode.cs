@@ -228,7 +228,6 @@ namespace Model {
 			using var fs = new FileStream(path.Substring(0, path.Length - 3) + "bin", FileMode.Create);
 			var bw = new BinaryWriter(fs);
 			bw.Write(list.Count);
-			var i = 0;
 			foreach (var timeStamp in list) {
 				bw.Write(timeStamp.time);
 				// Only the first character of the prefix is kept, which the binary reader depends
@@ -239,7 +238,6 @@ namespace Model {
 				if (timeStamp.operation != CLEAR) {
 					bw.Write(timeStamp.iconId);
 				}
-				i++;
 			}
 			fs.Close();
 			Debug.Log("[Saving BIN complete] " + path.Substring(0, path.Length - 3) + "bin");

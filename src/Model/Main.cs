@@ -49,7 +49,6 @@ namespace Model {
         }
 
         public static Main Load() {
-            var streamingPath = UnityEngine.Application.streamingAssetsPath;
             // Not used on Android: FileStream cannot open a jar URL.
             using var fs = new FileStream(dataFilePath, FileMode.Open);
             var serializer = new XmlSerializer(typeof (Main), extraTypes);
