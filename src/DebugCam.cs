@@ -73,11 +73,11 @@ public class DebugCam : MonoBehaviour {
         saveButtonLabel = saveButton.GetComponentInChildren<Text>();
         var showIds = transform.FindChild("ShowIdsBtn").GetComponent<Button>();
         showIdsText = showIds.GetComponentInChildren<Text>();
-        showIds.onClick.AddListener(OnShowShowClick);
+        showIds.onClick.AddListener(OnShowIdsClick);
         bg = GetComponent<Image>();
         normalColor = bg.color;
     }
-    void OnShowShowClick(){
+    void OnShowIdsClick(){
         isIdsVisible = !_isIdsVisible;
     }
 

@@ -25,12 +25,12 @@ public class IconsView : MonoBehaviour {
 		int childrenCount = this.transform.childCount;		
 		// The children are copied first so that destroying them does not change the transform
 		// while it is being enumerated.
-		GameObject[] childrenTransforms = new GameObject[childrenCount];
+		GameObject[] childrenObjects = new GameObject[childrenCount];
 		int childrenIndex = 0;
 		foreach (Transform child in this.transform) // get existing icons
-			childrenTransforms[childrenIndex++] = child.gameObject;
-		foreach (GameObject childTransform in childrenTransforms) // destroy them
-			Destroy(childTransform);
+			childrenObjects[childrenIndex++] = child.gameObject;
+		foreach (GameObject childObject in childrenObjects) // destroy them
+			Destroy(childObject);
 		 
 		// parametrs for icons
 		RawImage rawImage;

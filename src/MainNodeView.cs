@@ -40,7 +40,6 @@ public class MainNodeView : NodeView {
 				_selectedUnit.isSelected = true;
 				camController.zoomTo = _selectedUnit;
 				resetView.SetActive(true);
-				// Toggling recording restarts playback from time 0 each time.
 				Debug.Log(_selectedUnit.name + " / " + time);
 			} else {
 				camController.zoomTo = null;

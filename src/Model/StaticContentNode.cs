@@ -29,12 +29,12 @@ namespace Model {
 			set {
 			    if (_isSelected == value) return;
 			    base.isSelected = value;
-                var tmp = MainNodeView.instance.popupContainer;
+                var popupContainer = MainNodeView.instance.popupContainer;
 				if (value) {
-                    tmp.node = this;
+                    popupContainer.node = this;
 				}
-				else if (tmp.node == this) {
-					tmp.node = null;
+				else if (popupContainer.node == this) {
+					popupContainer.node = null;
 				}
 			}
 		}
